@@ -204,7 +204,7 @@ namespace BrariVan.Core.Search
         {
             get
             {
-                return this._documentName.Substring(0, this._documentName.LastIndexOf('=') - 1);
+                return this._documentName.Substring(0, this._documentName.LastIndexOf('='));
             }
         }
         /// <summary>
@@ -290,9 +290,8 @@ namespace BrariVan.Core.Search
 			{
 				this._documentName += this._objectId.ToString();
 			}
-            // An id of 0 is treated as unsaved and not indexed; a null id would throw here because
-            // ToString is called without a null check.
-            if (this._objectId.ToString().Equals("0"))
+            // A null id or an id of 0 is treated as unsaved and not indexed.
+            if (this._objectId == null || this._objectId.ToString().Equals("0"))
             {
                 _canBeIndexed = false;
             }

@@ -204,8 +204,7 @@ namespace BrariVan.Core.Search
 
 		/// <summary>
 		/// Only settings whose update flag was raised by a setter are written to the latest root
-		/// section; a flag lookup for a key never set depends on how ConfigurationUpdateFlags
-		/// treats missing keys.
+		/// section; a flag never raised reads false.
 		/// </summary>
 		protected override void SaveChangesCore(ConfigurationSection latestComponentRootSection)
 		{
@@ -223,6 +222,22 @@ namespace BrariVan.Core.Search
             if (this.ConfigurationUpdateFlags["MaxResultsToReturn"])
             {
                 generalSection.SetParameterValue("MaxResultsToReturn", this.MaxResultsToReturn);
+            }
+            if (this.ConfigurationUpdateFlags["DevelopmentNumRowsToIndex"])
+            {
+                generalSection.SetParameterValue("DevelopmentNumRowsToIndex", this.DevelopmentNumRowsToIndex);
+            }
+            if (this.ConfigurationUpdateFlags["DevelopmentEnablePerformanceCounters"])
+            {
+                generalSection.SetParameterValue("DevelopmentEnablePerformanceCounters", this.DevelopmentEnablePerformanceCounters);
+            }
+            if (this.ConfigurationUpdateFlags["IncrementalIndexBlockSize"])
+            {
+                generalSection.SetParameterValue("IncrementalIndexBlockSize", this.IncrementalIndexBlockSize);
+            }
+            if (this.ConfigurationUpdateFlags["FullIndexBlockSize"])
+            {
+                generalSection.SetParameterValue("FullIndexBlockSize", this.FullIndexBlockSize);
             }
         }
         #endregion Save Changes

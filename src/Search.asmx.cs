@@ -3,6 +3,7 @@ using BrariVan.Core.Configuration;
 using BrariVan.Core.Credential;
 using BrariVan.Framework.ErrorHandling;
 using BrariVan.Utility.Common;
+using Logging = BrariVan.Utility.Common.Logging;
 
 namespace BrariVan.Core.Search
 {

@@ -9,8 +9,7 @@ namespace BrariVan.Core.Search
 	public class SearchDefinitionCollection : List<SearchDefinition>
 	{
         /// <summary>
-        /// Throws KeyNotFoundException instead of returning null when no definition has the given
-        /// name, matching dictionary indexer behaviour.
+        /// Returns null when no definition has the given name.
         /// </summary>
         public SearchDefinition this[string name]
         {
@@ -33,10 +32,6 @@ namespace BrariVan.Core.Search
                     searchDefinition = curSearchDefinition;
                     break;
                 }
-            }
-            if(searchDefinition == null)
-            {
-                throw new KeyNotFoundException();
             }
             return searchDefinition;
         }

@@ -5,6 +5,7 @@ using BrariVan.Core.DataAccess;
 using BrariVan.Framework.Component;
 using BrariVan.Framework.ErrorHandling;
 using BrariVan.Utility.Common;
+using Logging = BrariVan.Utility.Common.Logging;
 
 namespace BrariVan.Core.Search
 {

@@ -3,6 +3,7 @@ using System.Data;
 using BrariVan.Core.Credential;
 using BrariVan.Framework.Component;
 using BrariVan.Utility.Common;
+using Logging = BrariVan.Utility.Common.Logging;
 
 namespace BrariVan.Core.Search
 {

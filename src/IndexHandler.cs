@@ -223,6 +223,11 @@ namespace BrariVan.Core.Search
 		public List<string> Errors					 { get { return _errors; } }
 
 		/// <summary>
+		/// Set by an observer's Pre method to stop the index operation.
+		/// </summary>
+		public bool CancelOperation { get; set; }
+
+		/// <summary>
 		/// Indexes the computer assigned to this instance based on setting in the IndexHandler.
 		/// </summary>
  		public void Index()
@@ -353,19 +358,16 @@ namespace BrariVan.Core.Search
 					// set the indexing flag to true
 					_currentlyIndexing = true;
 					
-					// Only a full rebuild sets Complete on success; an incremental run sets it
-					// only if an exception occurs.
+					// Both a full rebuild and an incremental run set Complete on success.
 					if( IsIncremental == false )
 					{
 						searchService.PerformIndex( this );
-						this.Complete = true;
 					}
 					else
 					{
-                        // An empty string is passed for the stored fields rather than the
-                        // StoredFields property.
-                        searchService.PerformIncrementalIndex(this, "");
+                        searchService.PerformIncrementalIndex(this, StoredFields);
 					}
+					this.Complete = true;
 					
 					// set the indexing flag to false
 					_currentlyIndexing = false;

@@ -239,5 +239,10 @@ namespace BrariVan.Core.Search
 		/// Defines the port that this service is running on.
 		/// </summary>
 		public abstract int Port {get;set;}
+
+		/// <summary>
+		/// Set by an observer's Pre method to stop the operation.
+		/// </summary>
+		public bool CancelOperation { get; set; }
 	}
 }

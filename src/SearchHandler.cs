@@ -300,6 +300,11 @@ namespace BrariVan.Core.Search
 		public bool IsCompleted { get { return _isCompleted; } set { _isCompleted = value; } }
 
 		/// <summary>
+		/// Set by an observer's PrePerformSearch to stop the search.
+		/// </summary>
+		public bool CancelOperation { get; set; }
+
+		/// <summary>
 		/// The path of the search dtSearch index where the dtSearch create index operation has written its files and where the dtSearch search operation will search from.
 		/// </summary>
 		public string IndexPath { get { return _indexPath; } set { _indexPath = value; } }
@@ -454,15 +459,15 @@ namespace BrariVan.Core.Search
 					bool isRightParenth = strSearchTerm.EndsWith(")");
 
 					String searchTerm = strSearchTerm;
-					// A token wrapped on both sides such as "(foo)" loses only its leading '(', so
-					// "foo)*" is emitted.
+					// A token wrapped on both sides such as "(foo)" loses both parentheses, which are
+					// put back around its wildcard term: "(foo*)".
 					if (isLeftParenth)
 					{
-						searchTerm = strSearchTerm.Substring(1);
+						searchTerm = searchTerm.Substring(1);
 					}
-					else if (isRightParenth)
+					if (isRightParenth)
 					{
-						searchTerm = strSearchTerm.Substring(0, strSearchTerm.Length - 1);
+						searchTerm = searchTerm.Substring(0, searchTerm.Length - 1);
 					}
 
 					// Handle search normal search term
@@ -482,7 +487,7 @@ namespace BrariVan.Core.Search
 						if (isLeftParenth)
 						{
 							strbld.Append(" (");
-							strbld.Append(searchTerm + " ");
+							strbld.Append(searchTerm + (isRightParenth ? ") " : " "));
 						}
 						else if (isRightParenth)
 						{
@@ -595,9 +600,8 @@ namespace BrariVan.Core.Search
 			if ( s == null )
 				return false;
 
-			// Split on single spaces, so leading or trailing spaces give an empty first or last
-			// entry, which hides a conjunction at that edge.
-			string[] searchTerms = s.Split( new Char[] { ' ' } );
+			// Trimmed first, so leading or trailing spaces do not hide a conjunction at that edge.
+			string[] searchTerms = s.Trim().Split( new Char[] { ' ' } );
 
 			if( searchTerms.Length == 0 )
 				return false;

@@ -14,6 +14,23 @@ namespace BrariVan.Core.Search.Tests
             Assert.Equal("Invalid Search name was specified: Nowhere.", error.Message);
         }
 
+        [Theory]
+        [InlineData("printer chicago", " printer*  AND  chicago* ")]
+        [InlineData("*print fo*o", " print*  AND  fo*o ")]
+        [InlineData("printer OR not chicago", " printer*  OR  not  chicago* ")]
+        [InlineData("\"slow network\" office", "\"slow network\" AND  office* ")]
+        [InlineData("\"slow/network.\"", "\"slow network \"")]
+        [InlineData("(printer OR slow) chicago", " (printer*  OR  slow*)  AND  chicago* ")]
+        [InlineData("(printer)", " (printer*) ")]
+        [InlineData("( printer )", "( printer* )")]
+        [InlineData("\"slow network", "\"slow network")]
+        [InlineData("  AND printer", "  AND printer")]
+        [InlineData("printer OR  ", "printer OR  ")]
+        public void SearchTermsAreBuiltForTheEngine(string entered, string built)
+        {
+            Assert.Equal(built, new SearchHandler(null) { SearchTerms = entered }.SearchTerms);
+        }
+
         [Fact]
         public void ExceptionMessageComesFromTheCodeAndItsParameters()
         {

@@ -59,10 +59,15 @@ namespace BrariVan.Core.Search.Tests
             return searchHandler.Results;
         }
 
+        /// <summary>
+        /// The keys found in the table, in order.
+        /// </summary>
         public static string[] Keys(SearchResults results, string tableName)
         {
             TableData tableData;
-            return results.TryGetValue(tableName, out tableData) ? tableData.Identifiers.ToArray() : new string[0];
+            string[] keys = results.TryGetValue(tableName, out tableData) ? tableData.Identifiers.ToArray() : new string[0];
+            Array.Sort(keys);
+            return keys;
         }
 
         private static void WaitFor(Func<bool> condition)

@@ -63,6 +63,13 @@ namespace BrariVan.Core.Search
 		public event IndexCompletedEventHandler IndexCompleted;
 
 		/// <summary>
+		/// Initializes a new instance of the <see cref="IndexHandler"/> class, as the web service's XML serializer needs.
+		/// </summary>
+		public IndexHandler()
+		{
+		}
+
+		/// <summary>
 		/// Initializes a new instance of the <see cref="IndexHandler"/> class.
 		/// </summary>
 		/// <param name="credentials"> Provides credential information</param>

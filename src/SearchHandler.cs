@@ -73,6 +73,13 @@ namespace BrariVan.Core.Search
 		public event SearchCompletedEventHandler SearchCompleted;
 
 		/// <summary>
+		/// Initializes a new instance of the <see cref="SearchHandler"/> class, as the web service's XML serializer needs.
+		/// </summary>
+		public SearchHandler()
+		{
+		}
+
+		/// <summary>
 		/// Initializes a new instance of the <see cref="SearchHandler"/> class.
 		/// </summary>
 		/// <param name="credentials">The instance ot the <see cref="SecurityCredentials"/> to use during the search operation that are being configured in this class.</param>

@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
+using System.Xml;
+using System.Xml.Linq;
+using System.Xml.Schema;
+using System.Xml.Serialization;
 using BrariVan.Utility.Common;
 
 namespace BrariVan.Core.Search
@@ -17,7 +21,7 @@ namespace BrariVan.Core.Search
     ///	</para>
     /// </remarks>
     [Serializable]
-    public class SearchResults : Dictionary<String,TableData>, IDisposable
+    public class SearchResults : Dictionary<String,TableData>, IDisposable, IXmlSerializable
     {
         /// <summary>
         /// Created on first read of Errors, so Errors never returns null unless set to null.
@@ -38,7 +42,65 @@ namespace BrariVan.Core.Search
         /// </summary>
         /// <param name="info">The System.Runtime.Serialization.SerializationInfo  object that contains the information required to serialize the System.Collections.Generic.Dictionary.</param>
         /// <param name="context">The structure that contains the source and destination of the serialized stream associated with the System.Collections.Generic.Dictionary.</param>
-        protected SearchResults(SerializationInfo info, StreamingContext context) : base(info, context) { }
+        protected SearchResults(SerializationInfo info, StreamingContext context) : base(info, context)
+        {
+            _errors = (ErrorMessageCollection)info.GetValue("Errors", typeof(ErrorMessageCollection));
+            _resultsCount = info.GetInt32("ResultsCount");
+        }
+
+        /// <summary>
+        /// Adds the errors and the count to the entries that the dictionary serializes.
+        /// </summary>
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue("Errors", _errors);
+            info.AddValue("ResultsCount", _resultsCount);
+        }
+
+        public XmlSchema GetSchema() { return null; }
+
+        /// <summary>
+        /// Reads the XML form that WriteXml writes.
+        /// </summary>
+        public void ReadXml(XmlReader reader)
+        {
+            XElement element = (XElement)XNode.ReadFrom(reader);
+            _resultsCount = (int)element.Attribute("ResultsCount");
+            foreach (XElement error in element.Elements("Error"))
+                Errors.Add(error.Value);
+            foreach (XElement table in element.Elements("Table"))
+            {
+                TableData tableData = new TableData(new TableDefinition((string)table.Attribute("TableName"), (string)table.Attribute("IdentifierColumn")));
+                foreach (XElement column in table.Elements("Column"))
+                    tableData.TableDefinition.Columns.Add(column.Value);
+                foreach (XElement identifier in table.Elements("Identifier"))
+                    tableData.Identifiers.Add(identifier.Value);
+                Add(tableData.TableDefinition.TableName, tableData);
+            }
+        }
+
+        /// <summary>
+        /// The count as an attribute, then an Error element per error and a Table element per table, with its
+        /// definition's name, identifier column and columns, and its identifiers.
+        /// </summary>
+        public void WriteXml(XmlWriter writer)
+        {
+            writer.WriteAttributeString("ResultsCount", XmlConvert.ToString(_resultsCount));
+            foreach (string error in Errors)
+                writer.WriteElementString("Error", error);
+            foreach (TableData tableData in Values)
+            {
+                writer.WriteStartElement("Table");
+                writer.WriteAttributeString("TableName", tableData.TableDefinition.TableName);
+                writer.WriteAttributeString("IdentifierColumn", tableData.TableDefinition.IdentifierColumn);
+                foreach (string column in tableData.TableDefinition.Columns)
+                    writer.WriteElementString("Column", column);
+                foreach (string identifier in tableData.Identifiers)
+                    writer.WriteElementString("Identifier", identifier);
+                writer.WriteEndElement();
+            }
+        }
 
 
         /// <summary>

@@ -66,15 +66,17 @@ namespace BrariVan.Core.Search
         public void ReadXml(XmlReader reader)
         {
             XElement element = (XElement)XNode.ReadFrom(reader);
+            // The child elements are in the namespace of the element that holds them.
+            XNamespace ns = element.Name.Namespace;
             _resultsCount = (int)element.Attribute("ResultsCount");
-            foreach (XElement error in element.Elements("Error"))
+            foreach (XElement error in element.Elements(ns + "Error"))
                 Errors.Add(error.Value);
-            foreach (XElement table in element.Elements("Table"))
+            foreach (XElement table in element.Elements(ns + "Table"))
             {
                 TableData tableData = new TableData(new TableDefinition((string)table.Attribute("TableName"), (string)table.Attribute("IdentifierColumn")));
-                foreach (XElement column in table.Elements("Column"))
+                foreach (XElement column in table.Elements(ns + "Column"))
                     tableData.TableDefinition.Columns.Add(column.Value);
-                foreach (XElement identifier in table.Elements("Identifier"))
+                foreach (XElement identifier in table.Elements(ns + "Identifier"))
                     tableData.Identifiers.Add(identifier.Value);
                 Add(tableData.TableDefinition.TableName, tableData);
             }

@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="BrariVan.Core.Search.SearchWebService, BrariVan.Core.Search" %>

@@ -410,7 +410,7 @@ namespace BrariVan.Core.Configuration
     /// </summary>
     public class ComponentDeploymentSpec
     {
-        public const string DeploymentProfileName = "DeploymentProfile";
+        private const string DeploymentProfileName = "DeploymentProfile";
 
         public ComponentDeploymentSpec(string componentName)
         {

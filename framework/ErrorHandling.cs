@@ -42,11 +42,6 @@ namespace BrariVan.Framework.ErrorHandling
                 return _code;
             }
         }
-
-        public override string ToString()
-        {
-            return _code;
-        }
     }
 
     [AttributeUsage(AttributeTargets.Field)]

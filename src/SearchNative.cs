@@ -384,9 +384,17 @@ namespace BrariVan.Core.Search
 
 		private static string BuildSelectSQL( SearchTableDefinition table )
 		{
-			List<string> columns = new List<string>( table.Columns );
-			columns.Insert( 0, table.PrimaryKeyColumnName );
-			return "select " + string.Join( ", ", columns ) + " from " + table.TableName;
+			return BuildSelectSQL( table.TableName, table.PrimaryKeyColumnName, table.Columns );
+		}
+
+		/// <summary>
+		/// Selects the key column, then the given columns, of the table.
+		/// </summary>
+		private static string BuildSelectSQL( string tableName, string keyColumn, List<string> columns )
+		{
+			List<string> selected = new List<string>( columns );
+			selected.Insert( 0, keyColumn );
+			return "select " + string.Join( ", ", selected ) + " from " + tableName;
 		}
 
 		private static string GetDocumentName( SearchTableDefinition table, object key )
@@ -432,10 +440,8 @@ namespace BrariVan.Core.Search
 					{
 						parameters["id" + parameters.Count] = identifier;
 					}
-					List<string> columns = new List<string>( definition.Columns );
-					columns.Insert( 0, definition.IdentifierColumn );
 					string identifiers = parameters.Count == 0 ? "null" : "@@" + string.Join( ", @@", parameters.Keys );
-					string sql = "select " + string.Join( ", ", columns ) + " from " + definition.TableName + " where " + definition.IdentifierColumn + " in (" + identifiers + ")";
+					string sql = BuildSelectSQL( definition.TableName, definition.IdentifierColumn, definition.Columns ) + " where " + definition.IdentifierColumn + " in (" + identifiers + ")";
 					DataTable table = SqlCommandUtility.ExecuteDataTable( connection, sql, parameters );
 					table.TableName = definition.TableName;
 					dataSet.Tables.Add( table );

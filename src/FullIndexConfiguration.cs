@@ -324,6 +324,8 @@ namespace BrariVan.Core.Search
             }
             catch (Exception error)
             {
+                // A truncated field list is not indexed.
+                this._canBeIndexed = false;
                 Log.Error(ErrorUtility.GetExceptionReport(error));
             }
 		}
@@ -561,7 +563,7 @@ namespace BrariVan.Core.Search
         {
             if (this._indexHandler != null)
             {
-                this._indexHandler._indexEventHandler = this;
+                this._indexHandler._indexEventHandler = null;
                 // Unsubscribing with a new delegate works because delegates to the same method and
                 // target compare equal.
                 this._indexHandler.IndexCompleted -= new IndexHandler.IndexCompletedEventHandler(indexHandler_IndexCompleted);

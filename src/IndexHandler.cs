@@ -165,8 +165,8 @@ namespace BrariVan.Core.Search
                         int providerEndPosition = value.IndexOf(ProviderConnectionStringEndToken, providerStartPosition);
                         // A leading Provider keeps only the text after its first ';'. Example:
                         // "Provider=SQLNCLI;Data Source=x" becomes "Provider=sqloledb;Data
-                        // Source=x".
-                        if (providerStartPosition == 0)
+                        // Source=x". A Provider with no ';' is the whole string.
+                        if (providerStartPosition == 0 && providerEndPosition > 0)
                         {
                             //Has to but first parameter and we will append the OLEDB Sql Provider to the connection string before it.
                             _connectionString = OLEDBSQLProviderConnectionStringParameter +

@@ -22,14 +22,14 @@ namespace BrariVan.Core.Search
         {
             // Passes no credentials, so this only works when the configured instance type accepts
             // a null credential.
-            get { return GetInstance((SecurityCredentials)null).IsRunning; }
+            get { using (Search service = GetInstance((SecurityCredentials)null)) return service.IsRunning; }
         }
 
         /// <summary>
         /// Returns instance information of the Search service.
         /// </summary>
         public static InstanceInformation GetInstanceInformation()
-        { return GetInstance((SecurityCredentials)null).GetInstanceInformation(); }
+        { using (Search service = GetInstance((SecurityCredentials)null)) return service.GetInstanceInformation(); }
 
         /// <summary>
         /// Returns a <see cref="Search"/> object for the current instance type.  The instance type is configured in the BrariVan Core configuration file.
@@ -152,9 +152,12 @@ namespace BrariVan.Core.Search
                 {
                     if (service != null)
                     {
-                        // The observer is created lazily once and shared by every instance; this
-                        // check runs outside the lock, so two first callers may each create one.
-                        if (Observer == null) Observer = (AbstractSearchObserver)Activator.CreateInstance(_observerClassType);
+                        // The observer is created lazily once, under the lock, and shared by every
+                        // instance.
+                        lock (FactoryInitializationLock)
+                        {
+                            if (Observer == null) Observer = (AbstractSearchObserver)Activator.CreateInstance(_observerClassType);
+                        }
                         service.Observer = Observer;
                     }
                 }

@@ -422,7 +422,7 @@ namespace BrariVan.Core.Search
 					{
 						stillWithinQuotes = true;
 						// A quoted phrase is gathered token by token until a token ending in '"'
-						// is reached.
+						// is reached; a token such as "foo" opens and closes its phrase at once.
 						quotedSearchTerm = strSearchTerm.Substring( 1 );
 
 						// Add an operator before the quoted term unless a conjunction or '(' precedes it.
@@ -430,6 +430,11 @@ namespace BrariVan.Core.Search
 							strbld.Append( " AND " );
 
 						lastSearchTerm = strSearchTerm;
+						if ( quotedSearchTerm.EndsWith( "\"" ) )
+						{
+							stillWithinQuotes = false;
+							strbld.Append( "\"" + Regex.Replace( quotedSearchTerm.Substring( 0, quotedSearchTerm.Length - 1 ), "[" + DTSearchSpaceCharacters + "]+", " ", RegexOptions.IgnorePatternWhitespace ) + "\"" );
+						}
 						continue;
 					}
 					

@@ -144,8 +144,10 @@ namespace BrariVan.Core.Search
             foreach (TableDefinition tableDefinition in tableDefinitions)
             {
                 // Every requested table gets an entry, empty when the results lack that table, so
-                // the output keys match the definitions exactly.
-                tableData = new TableData(tableDefinition);
+                // the output keys match the definitions exactly. Each entry holds a copy of its
+                // definition, so disposing the filtered results leaves the caller's definitions whole.
+                tableData = new TableData(new TableDefinition(tableDefinition.TableName, tableDefinition.IdentifierColumn));
+                tableData.TableDefinition.Columns.AddRange(tableDefinition.Columns);
                 if (ContainsKey(tableDefinition.TableName))
 	            {
                     foreach(string identifier in this[tableDefinition.TableName].Identifiers)

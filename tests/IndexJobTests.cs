@@ -135,6 +135,8 @@ namespace BrariVan.Core.Search.Tests
                 DataTable ticket = Assert.Single(dataSet.Tables.Cast<DataTable>());
                 Assert.Equal(new[] { "TICKET_ID", "TITLE" }, ticket.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
                 Assert.Equal("Printer jammed", Assert.Single(ticket.Rows.Cast<DataRow>())["TITLE"]);
+                results.Filter(tableDefinitions).Dispose();
+                Assert.Equal(new[] { "TITLE" }, tableDefinitions[0].Columns);
             }
         }
     }

@@ -20,6 +20,7 @@ namespace BrariVan.Core.Search.Tests
         [InlineData("printer OR not chicago", " printer*  OR  not  chicago* ")]
         [InlineData("\"slow network\" office", "\"slow network\" AND  office* ")]
         [InlineData("\"slow/network.\"", "\"slow network \"")]
+        [InlineData("printer \"chicago\" office", " printer*  AND \"chicago\" AND  office* ")]
         [InlineData("(printer OR slow) chicago", " (printer*  OR  slow*)  AND  chicago* ")]
         [InlineData("(printer)", " (printer*) ")]
         [InlineData("( printer )", "( printer* )")]

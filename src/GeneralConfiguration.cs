@@ -34,7 +34,7 @@ namespace BrariVan.Core.Search
             get
             {
                 // Default of 999 applies only when the parameter is absent.
-                int maxResultsToReturn = 999;
+                int maxResultsToReturn = SearchConstants.MaxResultsToReturnDefault;
 
                 StringConfigurationParameter maxResultsToReturnParameter = this._generalConfigurationSection.GetStringParameter("MaxResultsToReturn");
 
@@ -109,7 +109,7 @@ namespace BrariVan.Core.Search
 			{
 				// Default of 200 rows applies only when the parameter is absent; an unparsable
 				// value gives 0.
-				int blockSize = 200;
+				int blockSize = SearchConstants.IncrementalIndexBlockSizeDefault;
 
 				StringConfigurationParameter blockSizeParameter = this._generalConfigurationSection.GetStringParameter("IncrementalIndexBlockSize");
 				if(blockSizeParameter != null)
@@ -133,7 +133,7 @@ namespace BrariVan.Core.Search
 			{
 				// Default of 1000 rows applies only when the parameter is absent; an unparsable
 				// value gives 0.
-				int blockSize = 1000;
+				int blockSize = SearchConstants.FullIndexBlockSizeDefault;
 
                 StringConfigurationParameter blockSizeParameter = this._generalConfigurationSection.GetStringParameter("FullIndexBlockSize");
 				if(blockSizeParameter != null)

@@ -270,7 +270,7 @@ namespace BrariVan.Core.Search
 			}
 			// Only the first column of the identifier is used, so composite keys are reduced to
 			// their first column.
-			string primaryKeyColumn = (string)this._mappedClass.IdentifierProperty.Columns[0];
+			string primaryKeyColumn = this._mappedClass.IdentifierProperty.Columns[0];
 
 			if(!this._indexConfiguration.IndexedTables.ContainsKey(this._mappedClass.TableName))
 			{
@@ -307,9 +307,9 @@ namespace BrariVan.Core.Search
                     }
                     // The primary key column is always written even though it is not in
                     // IndexedColumns; other columns are written only if configured.
-                    if ((!this._indexedTable.PrimaryKeyColumn.Name.Equals((string)mappedProperty.Columns[0])))
+                    if ((!this._indexedTable.PrimaryKeyColumn.Name.Equals(mappedProperty.Columns[0])))
                     {
-                        if(!this._indexedTable.IndexedColumns.ContainsKey((string)mappedProperty.Columns[0]))
+                        if(!this._indexedTable.IndexedColumns.ContainsKey(mappedProperty.Columns[0]))
                         {
                             continue;
                         }

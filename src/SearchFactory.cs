@@ -22,14 +22,14 @@ namespace BrariVan.Core.Search
         {
             // Passes no credentials, so this only works when the configured instance type accepts
             // a null credential.
-            get { using (Search service = GetInstance((SecurityCredentials)null)) return service.IsRunning; }
+            get { using (Search service = GetInstance(null)) return service.IsRunning; }
         }
 
         /// <summary>
         /// Returns instance information of the Search service.
         /// </summary>
         public static InstanceInformation GetInstanceInformation()
-        { using (Search service = GetInstance((SecurityCredentials)null)) return service.GetInstanceInformation(); }
+        { using (Search service = GetInstance(null)) return service.GetInstanceInformation(); }
 
         /// <summary>
         /// Returns a <see cref="Search"/> object for the current instance type.  The instance type is configured in the BrariVan Core configuration file.
@@ -86,7 +86,7 @@ namespace BrariVan.Core.Search
 
                             // The implementation class is needed to build the type name below, so
                             // an empty value fails fast with a configuration error.
-                            if (ValueUtility.IsEmptyOrNullString(_wrapperImplementationClass)) throw new ConfigurationException((ErrorCode)ConfigurationErrorCode.ConfigurationBoostrapError, "Implementation class not specified in configuration.");
+                            if (ValueUtility.IsEmptyOrNullString(_wrapperImplementationClass)) throw new ConfigurationException(ConfigurationErrorCode.ConfigurationBoostrapError, "Implementation class not specified in configuration.");
 
                             // Native is the fallback; WebService uses the configured instance type
                             // only when one is set, and any other requested type names itself.
@@ -115,14 +115,14 @@ namespace BrariVan.Core.Search
                             // dot.
                             string cleanImplClassName = verifyClass[0].Substring(0, verifyClass[0].LastIndexOf(".")) + ".Search" + configuredInstanceType + "," + verifyClass[1];
                             _wrapperImplementationClassType = Type.GetType(cleanImplClassName);
-                            if (_wrapperImplementationClassType == null) throw new ConfigurationException((ErrorCode)ConfigurationErrorCode.ConfigurationBoostrapError, "Cannot load type: " + cleanImplClassName);
+                            if (_wrapperImplementationClassType == null) throw new ConfigurationException(ConfigurationErrorCode.ConfigurationBoostrapError, "Cannot load type: " + cleanImplClassName);
 
                             // The observer is optional; an observer class that is named but cannot
                             // be loaded still stops initialization.
                             if (ValueUtility.IsNotEmptyOrNullString(_observerClass))
                             {
                                 _observerClassType = Type.GetType(_observerClass);
-                                if (_observerClassType == null) throw new ConfigurationException((ErrorCode)ConfigurationErrorCode.ConfigurationBoostrapError, "Cannot load type: " + _observerClass);
+                                if (_observerClassType == null) throw new ConfigurationException(ConfigurationErrorCode.ConfigurationBoostrapError, "Cannot load type: " + _observerClass);
                             }
 
                             Logging.Log.TraceOut(Search.ServiceLoggingCategory, stopwatch);

@@ -15,8 +15,7 @@ namespace BrariVan.Core.Search
         {
             get
             {
-                SearchDefinition searchDefinition = this.Get(name);
-                return searchDefinition;
+                return this.Get(name);
             }
         }
         /// <summary>

@@ -28,8 +28,7 @@ namespace BrariVan.Core.Search
 
         public override SearchResults PerformSearch(SearchHandler searchHandler)
         {
-            SearchResults retVal = SecureDelegator.PerformSearch(_credentials,searchHandler);
-            return retVal;
+            return SecureDelegator.PerformSearch(_credentials,searchHandler);
         }
 
         public override void PerformIndex(IndexHandler indexHandler)
@@ -49,26 +48,22 @@ namespace BrariVan.Core.Search
 
         public override DataSet GetSearchResultsAsDataSet(SecurityCredentials securityCredentials, SearchResults searchResults)
         {
-            DataSet retVal = SecureDelegator.GetSearchResultsAsDataSet(_credentials,securityCredentials, searchResults);
-            return retVal;
+            return SecureDelegator.GetSearchResultsAsDataSet(_credentials,securityCredentials, searchResults);
         }
 
         public override DataSet GetSearchResultsAsDataSet(SecurityCredentials securityCredentials, SearchResults searchResults, TableDefinitionCollection tableDefinitions)
         {
-            DataSet retVal = SecureDelegator.GetSearchResultsAsDataSet(_credentials,securityCredentials, searchResults, tableDefinitions);
-            return retVal;
+            return SecureDelegator.GetSearchResultsAsDataSet(_credentials,securityCredentials, searchResults, tableDefinitions);
         }
 
         public override FullIndexJobStatus GetCurrentFullIndexJobStatus()
         {
-            FullIndexJobStatus retVal = SecureDelegator.GetCurrentFullIndexJobStatus(_credentials);
-            return retVal;
+            return SecureDelegator.GetCurrentFullIndexJobStatus(_credentials);
         }
 
         public override IncrementalIndexJobStatus GetIncrementalIndexJobStatus()
         {
-            IncrementalIndexJobStatus retVal = SecureDelegator.GetIncrementalIndexJobStatus(_credentials);
-            return retVal;
+            return SecureDelegator.GetIncrementalIndexJobStatus(_credentials);
         }
 
         public override void EnableIndexing(bool enable)
@@ -78,8 +73,7 @@ namespace BrariVan.Core.Search
 
         public override dtSearch.Engine.IndexInfo GetIndexInfo()
         {
-            dtSearch.Engine.IndexInfo retVal = SecureDelegator.GetIndexInfo(_credentials);
-            return retVal;
+            return SecureDelegator.GetIndexInfo(_credentials);
         }
 
         private SecurityCredentials _credentials;

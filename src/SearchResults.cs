@@ -168,8 +168,7 @@ namespace BrariVan.Core.Search
             if (_errors != null) { _errors.Clear(); _errors = null; }
             foreach (string key in this.Keys)
             {
-                TableData value = this[key];
-                value.Dispose();
+                this[key].Dispose();
             }
             this.Clear();
         }

@@ -222,9 +222,9 @@ namespace BrariVan.Core.Search
 		/// </summary>
 		public bool ContainsDatabaseTable(string tableName)
 		{
-		    foreach(SearchTableDefinition sTD in this._searchTableDefinitions)
+		    foreach(SearchTableDefinition searchTableDefinition in this._searchTableDefinitions)
             {
-                if(sTD.TableName.Equals(tableName))
+                if(searchTableDefinition.TableName.Equals(tableName))
                 {
                     return true;
                 }

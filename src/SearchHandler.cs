@@ -442,7 +442,7 @@ namespace BrariVan.Core.Search
 					if( strSearchTerm.EndsWith( "\"" ) && stillWithinQuotes != false )
 					{
 						stillWithinQuotes = false;
-						quotedSearchTerm = quotedSearchTerm + " " + strSearchTerm.Substring( 0, strSearchTerm.Length - 1 ); ;
+						quotedSearchTerm = quotedSearchTerm + " " + strSearchTerm.Substring( 0, strSearchTerm.Length - 1 );
 
 						// Replace the delimiting characters with a space to keep dtSearch from erroring with unknow symbols, still a problem....
 						quotedSearchTerm = Regex.Replace( quotedSearchTerm, "[" + DTSearchSpaceCharacters + "]+", " ", RegexOptions.IgnorePatternWhitespace );
